@@ -27,7 +27,10 @@ namespace AimColor
 
         static readonly Guid VigemBusInterface = new Guid("96E42B22-F5E9-42F8-B043-ED0F932F014F");
 
-        const string Refused = "Accès à HidHide refusé — relance DS4AI en administrateur.";
+        // Les deux resultats communs a CheckExeAllowed et CheckHidden.
+        static readonly (PfState, string, string?) NoHidHide = (PfState.Fail, "Installe d'abord HidHide.", null);
+        static readonly (PfState, string, string?) Refused =
+            (PfState.Warn, "Accès à HidHide refusé — relance DS4AI en administrateur.", "Relancer en admin");
 
         static string ExePath => Environment.ProcessPath ?? "";
 
@@ -47,7 +50,7 @@ namespace AimColor
 
         public static (PfState, string, string?) CheckExeAllowed()
         {
-            if (!Hid.IsInstalled) return (PfState.Fail, "Installe d'abord HidHide.", null);
+            if (!Hid.IsInstalled) return NoHidHide;
             try
             {
                 return Hid.ApplicationPaths.Contains(ExePath, StringComparer.OrdinalIgnoreCase)
@@ -56,7 +59,7 @@ namespace AimColor
             }
             catch (HidHideDriverAccessFailedException)
             {
-                return (PfState.Warn, Refused, "Relancer en admin");
+                return Refused;
             }
         }
 
@@ -90,17 +93,17 @@ namespace AimColor
 
         public static (PfState, string, string?) CheckHidden()
         {
-            if (!Hid.IsInstalled) return (PfState.Fail, "Installe d'abord HidHide.", null);
+            if (!Hid.IsInstalled) return NoHidHide;
             IReadOnlyList<string> blocked;
             bool active;
             try
             {
-                blocked = Hid.BlockedInstanceIds.ToList();
+                blocked = Hid.BlockedInstanceIds;
                 active = Hid.IsActive;
             }
             catch (HidHideDriverAccessFailedException)
             {
-                return (PfState.Warn, Refused, "Relancer en admin");
+                return Refused;
             }
             var pads = Controllers();
             if (pads.Count == 0) return (PfState.Warn, "Aucune manette détectée — branche-la puis re-vérifie.", "Re-vérifier");
