@@ -13,7 +13,7 @@ namespace AimColor
     {
         static readonly Dictionary<string, string> En = new Dictionary<string, string>
         {
-            // Fenetre
+            // Window
             ["Masquage"] = "Hiding",
             ["Re-vérifier"] = "Check again",
             ["CONTINUER  →"] = "CONTINUE  →",
@@ -50,8 +50,8 @@ namespace AimColor
         };
 
         /// <summary>
-        /// La cle dans la langue de l'interface. Une cle sans entree revient telle quelle, si bien
-        /// qu'un texte deja traduit passe une seconde fois sans changer.
+        /// The key in the interface's language. A key with no entry comes back as it is, so a text
+        /// already translated passes a second time unchanged.
         /// </summary>
         public static string T(string key)
         {
@@ -60,7 +60,7 @@ namespace AimColor
         }
 
         /// <summary>
-        /// Traduit les textes poses par le XAML : le titre, les TextBlock et les boutons a texte.
+        /// Translates the texts set by the XAML: the title, the TextBlocks and the buttons with text.
         /// </summary>
         public static void Apply(Window w)
         {

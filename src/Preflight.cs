@@ -13,7 +13,7 @@ namespace AimColor
 {
     public enum PfState { Ok, Warn, Fail, Busy }
 
-    // None : une correction qui n'a besoin d'aucun popup.
+    // None: a fix that needs no popup.
     public enum HidePopup { None, Replug, XboxNotMaskable }
 
     // ----------------------------------------------------------------
@@ -22,12 +22,12 @@ namespace AimColor
     // ----------------------------------------------------------------
     public static class Preflight
     {
-        // Le pilote HidHide ; un test peut mettre un double a sa place.
+        // The HidHide driver. A test can put a double in its place.
         internal static IHidHideControlService Hid = new HidHideControlService();
 
         static readonly Guid VigemBusInterface = new Guid("96E42B22-F5E9-42F8-B043-ED0F932F014F");
 
-        // Les deux resultats communs a CheckExeAllowed et CheckHidden.
+        // The two results shared by CheckExeAllowed and CheckHidden.
         static readonly (PfState, string, string?) NoHidHide = (PfState.Fail, "Installe d'abord HidHide.", null);
         static readonly (PfState, string, string?) Refused =
             (PfState.Warn, "Accès à HidHide refusé — relance DS4AI en administrateur.", "Relancer en admin");
@@ -77,8 +77,8 @@ namespace AimColor
         }
 
         /// <summary>
-        /// Les manettes physiques : les HID presents, non virtuels (la manette virtuelle de DS4AI
-        /// sur ViGEm Bus doit rester visible), dont les IDs compatibles sont ceux d'une manette de jeu.
+        /// The physical controllers: the present HIDs that are not virtual (DS4AI's virtual controller
+        /// on ViGEm Bus must stay visible) and whose compatible IDs are those of a game controller.
         /// </summary>
         static List<PnPDevice> Controllers()
         {
@@ -128,8 +128,8 @@ namespace AimColor
         }
 
         /// <summary>
-        /// Une Xbox (VID_045E, ou interface XInput "IG_") n'est pas masquable ; des PlayStation
-        /// (VID_054C) seules n'ont besoin de rien ; toute autre manette doit etre rebranchee.
+        /// An Xbox pad (VID_045E, or an XInput "IG_" interface) cannot be hidden. PlayStation pads
+        /// (VID_054C) alone need nothing. Any other controller must be plugged in again.
         /// </summary>
         internal static HidePopup PopupFor(IEnumerable<IEnumerable<string>> hardwareIds)
         {
@@ -139,8 +139,8 @@ namespace AimColor
         }
 
         /// <summary>
-        /// Lance en admin l'installateur du dossier redist dont le nom commence par la cle
-        /// ("vigem", "hidhide"), attend sa fin et rend le message que la ligne affiche.
+        /// Starts as admin the installer in the redist folder whose name begins with the key
+        /// ("vigem", "hidhide"), waits for it to end and returns the message the row shows.
         /// </summary>
         public static string RunInstaller(string which)
         {
@@ -161,7 +161,7 @@ namespace AimColor
             }
         }
 
-        // Un refus de l'elevation laisse le programme tel quel.
+        // A refused elevation leaves the program as it is.
         public static void RelaunchAsAdmin()
         {
             try

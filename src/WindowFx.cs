@@ -18,8 +18,8 @@ namespace AimColor
 
         public static void Attach(Window w)
         {
-            // Le handle n'existe qu'a SourceInitialized. Sur un Windows plus ancien l'appel echoue
-            // simplement et la fenetre reste carree.
+            // The handle exists only from SourceInitialized. On an older Windows the call simply
+            // fails and the window stays square.
             w.SourceInitialized += (s, e) =>
             {
                 int pref = DWMWCP_ROUND;

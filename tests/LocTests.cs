@@ -16,7 +16,7 @@ namespace AimColor.Tests
                 Assert.Equal("Re-vérifier", Loc.T("Re-vérifier"));
                 CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
                 Assert.Equal("Check again", Loc.T("Re-vérifier"));
-                // Un texte deja traduit, ou sans entree, revient tel quel.
+                // A text already translated, or with no entry, comes back as it is.
                 Assert.Equal("Check again", Loc.T(Loc.T("Re-vérifier")));
                 Assert.Equal("DS4AI", Loc.T("DS4AI"));
             }

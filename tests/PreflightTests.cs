@@ -7,7 +7,7 @@ using Xunit;
 
 namespace AimColor.Tests
 {
-    // Double du pilote HidHide : les listes vivent en memoire (l'exception d'acces n'a qu'un constructeur interne).
+    // Double of the HidHide driver: the lists live in memory (the access exception has only an internal constructor).
     class FakeHidHide : IHidHideControlService
     {
         public bool Installed = true;
@@ -55,7 +55,7 @@ namespace AimColor.Tests
             var before = Preflight.CheckExeAllowed();
             Assert.Equal((PfState.Fail, "Autoriser"), (before.Item1, before.Item3));
             Assert.Equal(PfState.Ok, Preflight.FixExeAllowed().Item1);
-            // Le chemin est rendu en majuscules par le double : la comparaison ignore la casse.
+            // The double stores the path in upper case: the comparison ignores case.
             var after = Preflight.CheckExeAllowed();
             Assert.Equal((PfState.Ok, (string?)null), (after.Item1, after.Item3));
         }
