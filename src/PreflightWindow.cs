@@ -20,14 +20,14 @@ namespace AimColor
             Loaded += async (s, e) => await RunAll();
         }
 
-        static readonly System.Windows.Media.Color COk = System.Windows.Media.Color.FromRgb(15, 155, 108);
-        static readonly System.Windows.Media.Color CWarn = System.Windows.Media.Color.FromRgb(199, 125, 10);
-        static readonly System.Windows.Media.Color CFail = System.Windows.Media.Color.FromRgb(225, 29, 72);
-        static readonly System.Windows.Media.Color CBusy = System.Windows.Media.Color.FromRgb(106, 114, 136);
+        static readonly Color COk = Color.FromRgb(15, 155, 108);
+        static readonly Color CWarn = Color.FromRgb(199, 125, 10);
+        static readonly Color CFail = Color.FromRgb(225, 29, 72);
+        static readonly Color CBusy = Color.FromRgb(106, 114, 136);
 
         bool _busy;
 
-        async System.Threading.Tasks.Task RunAll()
+        async Task RunAll()
         {
             // Guards against overlapping runs. The row buttons also return early while _busy is
             // set, so no fix can start in the middle of a full check.
@@ -36,11 +36,11 @@ namespace AimColor
             SetBusyAll();
             // Each check runs on the thread pool, one after another. The await returns to the UI
             // thread, so Apply can touch the controls directly.
-            var vg = await System.Threading.Tasks.Task.Run(Preflight.CheckVigem);
+            var vg = await Task.Run(Preflight.CheckVigem);
             Apply(IcVigem, LbVigem, BtnVigem, vg.Item1, vg.Item2, vg.Item3);
-            var hh = await System.Threading.Tasks.Task.Run(Preflight.CheckHidHide);
+            var hh = await Task.Run(Preflight.CheckHidHide);
             Apply(IcHid, LbHid, BtnHid, hh.Item1, hh.Item2, hh.Item3);
-            var ex = await System.Threading.Tasks.Task.Run(Preflight.CheckExeAllowed);
+            var ex = await Task.Run(Preflight.CheckExeAllowed);
             Apply(IcExe, LbExe, BtnExe, ex.Item1, ex.Item2, ex.Item3);
             var ha = await Task.Run(Preflight.CheckHidden);
             Apply(IcHide, LbHide, BtnHide, ha.Item1, ha.Item2, ha.Item3);
