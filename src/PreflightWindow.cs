@@ -53,10 +53,8 @@ namespace AimColor
         void SetBusyAll()
         {
             // Each pair links an icon to its label. All four rows are reset before any check runs.
-            foreach (var pair in new[] { (IcVigem!, LbVigem!), (IcHid!, LbHid!), (IcExe!, LbExe!), (IcHide!, LbHide!) })
+            foreach (var (ic, lb) in new[] { (IcVigem, LbVigem), (IcHid, LbHid), (IcExe, LbExe), (IcHide, LbHide) })
             {
-                var ic = pair.Item1;
-                var lb = pair.Item2;
                 ic.Text = "⏳";
                 ic.Foreground = new SolidColorBrush(CBusy);
                 lb.Text = Loc.T("Vérification…");
